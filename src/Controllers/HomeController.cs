@@ -811,11 +811,10 @@ namespace PelvoTro.Controllers
         {
             try
             {
-                // Filtered and projected in the query itself. The HasValue test lets through
-                // products whose only values are -9999.00, and they come back with both fields
-                // null.
+                // Filtered and projected in the query itself. A product needs at least one value
+                // other than -9999.00 (no measurement).
                 var products = await _context.Products
-                    .Where(p => p.IsActive && !p.IsDeleted && (p.TtsFacet.HasValue || p.FfcFacet.HasValue))
+                    .Where(p => p.IsActive && !p.IsDeleted && ((p.TtsFacet.HasValue && p.TtsFacet.Value != -9999.00m) || (p.FfcFacet.HasValue && p.FfcFacet.Value != -9999.00m)))
                     .Select(p => new
                     {
                         productId = p.ProductId,

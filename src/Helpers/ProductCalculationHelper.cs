@@ -8,12 +8,12 @@ public static class ProductCalculationHelper
         if (!ffcFacet.HasValue || ffcFacet.Value == -9999.00m) return null;
 
         decimal ffcValue = ffcFacet.Value;
-        // Two linear segments meeting at 10: e.g. 6 gives 0.5, 10 gives about 0.833, but 22 gives
-        // only 0.1, so values just above 10 score lower than those just below.
+        // Two linear segments meeting at 10: e.g. 6 gives 0.5, 10 gives about 0.833 and 22 gives
+        // about 0.933; the second segment starts where the first ends.
         if (ffcValue <= 10)
             return ffcValue / 12;
         
-        decimal intercept = 0m; 
+        decimal intercept = 10m / 12; 
         return intercept + ((ffcValue - 10) / 120);
     }
 

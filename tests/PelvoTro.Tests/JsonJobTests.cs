@@ -164,7 +164,7 @@ public class JsonJobTests : IClassFixture<AppFactory>
     }
 
     [Fact]
-    public async Task GetAllProductsForTabletChart_ListsActiveProductsWithTtsOrFfc()
+    public async Task GetAllProductsForTabletChart_ListsActiveProductsWithARealTtsOrFfc()
     {
         var reply = await _app.GetJsonAsync("/Home/GetAllProductsForTabletChart");
 
@@ -172,8 +172,9 @@ public class JsonJobTests : IClassFixture<AppFactory>
         Assert.Equal(2.1m, products[Product(1)].GetProperty("ttsFacet").GetDecimal());
         Assert.Equal(12.4m, products[Product(1)].GetProperty("ffcfacet").GetDecimal());
         Assert.DoesNotContain(Product(9), products.Keys);
-        // Only the FFC of product 7 is -9999.00.
+        // Only the FFC of product 7 is -9999.00; both values of product 8 are.
         Assert.Equal(JsonValueKind.Null, products[Product(7)].GetProperty("ffcfacet").ValueKind);
         Assert.Equal(5.0m, products[Product(7)].GetProperty("ttsFacet").GetDecimal());
+        Assert.DoesNotContain(Product(8), products.Keys);
     }
 }

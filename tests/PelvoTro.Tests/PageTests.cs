@@ -146,6 +146,10 @@ public class PageTests : IClassFixture<AppFactory>
         var ranges = await GetAsync($"/Home/LoadProductsWithAdvancedFilters?categoryId={Lactose}&d10Min=33.9&d50Max=125.6");
         Assert.Equal(new[] { 1, 4, 5, 8 }, Cards(ranges).matches);
 
+        // FFC 22 scores above 0.9, 12.4 and 10 below it; products 7 and 8 have no FFC and pass.
+        var flow = await GetAsync($"/Home/LoadProductsWithAdvancedFilters?categoryId={Lactose}&powderFlowMin=0.9");
+        Assert.Equal(new[] { 4, 7, 8 }, Cards(flow).matches);
+
         var all = await GetAsync("/Home/LoadProductsWithAdvancedFilters?bulkDensityMin=0.3&bulkDensityMax=0.4");
         Assert.Contains("<h2>All Categories</h2>", all);
         Assert.Equal(new[] { 2 }, Cards(all).matches);
