@@ -1,4 +1,5 @@
 using PelvoTro.DataAccess.Entity;
+using System.Globalization;
 using System.Text.Json;
 
 namespace PelvoTro.Helpers;
@@ -117,7 +118,7 @@ public static class ChartHelper
                             var propName = property.Name.ToLowerInvariant();
                             var propValue = property.Value.ToString();
                             
-                            if (decimal.TryParse(propValue, out decimal decValue))
+                            if (decimal.TryParse(propValue, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal decValue))
                             {
                                 // Keys match case-insensitively after lowering, so "C50" and "c50"
                                 // both count; a later matching key in the same object overwrites

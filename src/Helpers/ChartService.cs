@@ -1,6 +1,7 @@
 using PelvoTro.DataAccess.Entity;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 
@@ -229,7 +230,7 @@ public class ChartService : IChartService
                             var propName = property.Name.ToLowerInvariant();
                             var propValue = property.Value.ToString();
                             
-                            if (decimal.TryParse(propValue, out decimal decValue))
+                            if (decimal.TryParse(propValue, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal decValue))
                             {
                                 if (propName.StartsWith("c") && IsValidPsdIndex(propName, 50))
                                 {

@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.Text.Json;
 using PelvoTro.DataAccess.Entity;
+using PelvoTro.Helpers;
 using static PelvoTro.Tests.AppFactory;
 
 namespace PelvoTro.Tests;
@@ -149,6 +151,24 @@ public class JsonJobTests : IClassFixture<AppFactory>
         Assert.Equal(0.1, reply.GetProperty("xMin").GetDouble());
         Assert.Equal(10000, reply.GetProperty("xMax").GetDouble());
         Assert.Equal(110, reply.GetProperty("yMax").GetDouble());
+    }
+
+    [Fact]
+    public void PsdChartData_ReadsFractionalValuesUnderACommaDecimalCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var products = new[] { new Product { ProductName = "Comma Test Powder", PsdProperties = """[{"c01": 12.5, "x01": 45.6}]""" } };
+
+            Assert.Contains("{\"x\":45.6,\"y\":12.5}", new ChartService().BuildPsdChartData(products).ChartDataJson);
+            Assert.Contains("{\"x\":45.6,\"y\":12.5}", ChartHelper.BuildPsdChartData(products));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
