@@ -431,10 +431,9 @@ namespace PelvoTro.Controllers
                 var categoryLookup = categories.ToDictionary(c => c.CategoryId.ToString(), c => c.CategoryName, StringComparer.OrdinalIgnoreCase);
 
                 // Prepare application filter (IDs only); client may send [-1] to mean "no filter"
-                List<int>? rawAppIds = applicationTypeIds;
                 // Negative ids are dropped, so the client's [-1] or any all-negative list leaves
                 // the filter off, as does a missing or empty list.
-                var applicationIdsList = rawAppIds?
+                var applicationIdsList = applicationTypeIds?
                     .Where(id => id >= 0)
                     .Distinct()
                     .ToList() ?? new List<int>();
