@@ -61,11 +61,11 @@ namespace PelvoTro.Controllers
             {
                 // A ref key in the query string is stored even when its value is empty. Opening
                 // this page without the key clears any value kept from an earlier visit.
-                Helpers.SessionHelper.SetRefParameter(HttpContext.Session, @ref);
+                HttpContext.Session.SetRefParameter(@ref);
             }
             else
             {
-                Helpers.SessionHelper.ClearRefParameter(HttpContext.Session);
+                HttpContext.Session.ClearRefParameter();
             }
 
             return await LoadComparisonView();
@@ -137,7 +137,7 @@ namespace PelvoTro.Controllers
             ViewBag.RouteOptions = routeOptions;
             ViewBag.ApplicationOptions = applicationOptions;
             ViewBag.ProcessOptions = processOptions;
-            ViewBag.RefParameter = Helpers.SessionHelper.GetRefParameter(HttpContext);
+            ViewBag.RefParameter = HttpContext.GetRefParameter();
             return View();
         }
 
@@ -764,7 +764,7 @@ namespace PelvoTro.Controllers
                 // The ref value is read before any branch so every reply, including the empty one,
                 // carries it. The catch reads it again because this variable is out of scope
                 // there.
-                var refParameter = Helpers.SessionHelper.GetRefParameter(HttpContext);
+                var refParameter = HttpContext.GetRefParameter();
                 
                 if (productIds == null || !productIds.Any())
                 {
@@ -801,7 +801,7 @@ namespace PelvoTro.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error loading product selection modal data");
-                var refParameter = Helpers.SessionHelper.GetRefParameter(HttpContext);
+                var refParameter = HttpContext.GetRefParameter();
                 return Json(new { success = false, message = "Error loading product data", products = new List<object>(), refParameter = refParameter });
             }
         }
