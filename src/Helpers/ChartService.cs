@@ -78,7 +78,7 @@ public class ChartService : IChartService
         // hasAnyProductAbove100 false.
         var maxCValue = productsWithPsd.Any() ? productsWithPsd.Max(p => p.maxC) : 100;
 
-        // Step 1: Check if any product needs higher Y scale
+        // Check if any product needs higher Y scale
         bool hasAnyProductAbove100 = maxCValue > 100;
 
         // Second pass: build chart data
@@ -100,15 +100,15 @@ public class ChartService : IChartService
                 var maxC = psdData.Max(p => p.C);
                 
                 // Cap X or C at 100 (scale to 0-100)
-                // Step 1: If any product has max C>100, ALL products scale to that higher Y value
-                // Step 2: If all products max C=100, normal scaling to 0-100
+                // If any product has max C>100, ALL products scale to that higher Y value
+                // If all products max C=100, normal scaling to 0-100
                 var chartData = psdData.Select(p => new
                 {
                     x = (double)p.X,
                     y = hasAnyProductAbove100 
-                        ? (double)p.C  // Step 1: Keep original C values when any product exceeds 100
+                        ? (double)p.C  // Keep original C values when any product exceeds 100
                         : (maxC > 100 
-                            ? (double)(p.C * 100 / maxC)  // Step 2: All products at 100, scale down to 0-100
+                            ? (double)(p.C * 100 / maxC)  // All products at 100, scale down to 0-100
                             : (double)p.C)  // Default: use as-is
                 }).ToList();
                 
